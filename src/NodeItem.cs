@@ -209,7 +209,7 @@ namespace BelneVel.EscDiagnosis
 					break;
 				
 				// Other statuses leave the label colours unchanged.
-				case EscData.EscNodeStatus.ESC_STATUS_OK:
+				case EscData.EscNodeStatus.ESC_OK:
 					itemLabel1.BackColor = System.Drawing.Color.Transparent;
 					itemLabel1.ForeColor = labelTextColor;
 					break;
