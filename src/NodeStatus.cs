@@ -62,6 +62,7 @@ namespace BelneVel.EscDiagnosis
 		private System.Windows.Forms.ListView listViewErrorProtocol;
 		private System.Windows.Forms.ColumnHeader colHdr1ErrorProtocol;
 		private System.Windows.Forms.ColumnHeader colHdr2Source;
+		private PropertyControl propertyControl1;
 		private event StatusGridSelectionHandler evtGridSelected;
 		private event PropertyChangedHandler evtPropertyChanged;
 
@@ -98,6 +99,11 @@ namespace BelneVel.EscDiagnosis
 			}
 			set
 			{
+				if (value != null && value != selectedObject)
+				{
+					propertyControl1.Images = UiParent.Config.IconLibrary;
+					propertyControl1.NodeItem = value;
+				}
 				selectedObject = value;
 				if (value != null)
 				{
@@ -173,6 +179,7 @@ namespace BelneVel.EscDiagnosis
 			this.listViewErrorProtocol = new System.Windows.Forms.ListView();
 			this.colHdr1ErrorProtocol = new System.Windows.Forms.ColumnHeader();
 			this.colHdr2Source = new System.Windows.Forms.ColumnHeader();
+			this.propertyControl1 = new BelneVel.EscDiagnosis.PropertyControl();
 			this.nodePanel.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -180,7 +187,8 @@ namespace BelneVel.EscDiagnosis
 			// 
 			this.nodePanel.Controls.AddRange(new System.Windows.Forms.Control[] {
 																					this.listViewData,
-																					this.listViewErrorProtocol});
+																					this.listViewErrorProtocol,
+																					this.propertyControl1});
 			this.nodePanel.Location = new System.Drawing.Point(0, 16);
 			this.nodePanel.Size = new System.Drawing.Size(281, 317);
 			// 
@@ -258,6 +266,13 @@ namespace BelneVel.EscDiagnosis
 			// 
 			this.colHdr2Source.Text = "Source";
 			// 
+			// propertyControl1
+			// 
+			this.propertyControl1.Dock = System.Windows.Forms.DockStyle.Bottom;
+			this.propertyControl1.Name = "propertyControl1";
+			this.propertyControl1.TabIndex = 8;
+			this.propertyControl1.OnPropertyChanged += new BelneVel.EscDiagnosis.PropertyControl.PropertyChangedHandler(this.propertyControl1_OnPropertyChanged);
+			// 
 			// NodeStatus
 			// 
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
@@ -280,6 +295,8 @@ namespace BelneVel.EscDiagnosis
 			txt2ChErr = base.TranslationFunction("ESCDiagError");
 			colHdr1ErrorProtocol.Text = base.TranslationFunction("ESCDiagError");
 			colHdr2Source.Text = base.TranslationFunction("ESCDiagNodeError");
+			propertyControl1.TranslationFunction = base.TranslationFunction;
+			propertyControl1.UpdateLanguage();
 			// Forces a redraw so captions already shown pick up the new language.
 			ShowNodeStatus(true);
 		}
