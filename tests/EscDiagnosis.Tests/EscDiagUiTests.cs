@@ -91,7 +91,7 @@ namespace BelneVel.EscDiagnosis.Tests
 				ListView errors = host.StatusList("listViewErrorProtocol");
 				Host.WaitFor(delegate { return errors.Visible && errors.Items.Count > 0; });
 				Assert.Equal(NodeStatus.ShowPageType.ErrorProtocol, host.Status.ShowProperties);
-				Assert.Equal(1, errors.Items.Count);
+				Assert.Single(errors.Items);
 				Assert.Equal("ESCDiagErrCRCErr", errors.Items[0].SubItems[0].Text);
 				Assert.Equal("Node-0A", errors.Items[0].SubItems[1].Text);
 				Assert.False(host.StatusList("listViewData").Visible);
@@ -154,7 +154,7 @@ namespace BelneVel.EscDiagnosis.Tests
 				using (Host host = new Host())
 				{
 					Host.WaitFor(delegate { return host.Messages.Contains(EscDiagUi.Messages.ESCInternalERR11); });
-					Assert.Equal(0, host.Navigator.Items.Count);
+					Assert.Empty(host.Navigator.Items);
 				}
 			}
 			finally
