@@ -188,8 +188,8 @@ namespace BelneVel.EscDiagnosis
 
 			// nodeControl
 			this.Controls.AddRange(new Control[] {
-													 this.nodeLabel,
-													 this.nodePanel
+													 this.nodePanel,
+													 this.nodeLabel
 												 });
 			this.Name = "NodeBase";
 			this.Click += new EventHandler(NodeBase_Click);

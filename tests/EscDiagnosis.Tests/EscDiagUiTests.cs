@@ -77,6 +77,7 @@ namespace BelneVel.EscDiagnosis.Tests
 				Assert.Same(ena, info.Bit);
 				Assert.Equal("ESCDiagEStopX", info.Title);
 				Assert.Equal("ESCDiagHelp7", info.Info);
+				Assert.True(info.SelectedItem.Parent.Top + info.SelectedItem.Top >= info.TitleHeight);
 			}
 		}
 
