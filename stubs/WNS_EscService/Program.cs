@@ -29,8 +29,7 @@ namespace WNS_EscService
 		}
 
 		/// <summary>
-		/// Publishes the service on loopback and writes its port where the controller's
-		/// installation keeps it.
+		/// Publishes the service on loopback and writes its port.
 		/// </summary>
 		public static void Start(string dataFile, int port, uint version)
 		{
@@ -41,6 +40,14 @@ namespace WNS_EscService
 			properties["bindTo"] = "127.0.0.1";
 			ChannelServices.RegisterChannel(new TcpChannel(properties, null, null), false);
 			RemotingConfiguration.RegisterWellKnownServiceType(typeof(EscFuncProxy), "WNS_EscService.IEscFuncProxy", WellKnownObjectMode.Singleton);
+			WritePort(port);
+		}
+
+		/// <summary>
+		/// Writes the port where the controller's installation keeps it, for EscProxy to read.
+		/// </summary>
+		public static void WritePort(int port)
+		{
 			RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LANDALIA Roboter GmbH\EscDiagnosis");
 			key.SetValue("EscResetPort", port, RegistryValueKind.DWord);
 			key.Close();

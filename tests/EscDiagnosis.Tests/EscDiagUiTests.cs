@@ -149,7 +149,7 @@ namespace BelneVel.EscDiagnosis.Tests
 		public void WithoutServiceTheHostIsToldInternalError11()
 		{
 			EscService.Serve(EscService.Sample + EscService.NoError);
-			EscService.SetPort(EscService.Port + 1);
+			WNS_EscService.Program.WritePort(EscService.Port + 1);
 			try
 			{
 				using (Host host = new Host())
@@ -160,7 +160,7 @@ namespace BelneVel.EscDiagnosis.Tests
 			}
 			finally
 			{
-				EscService.SetPort(EscService.Port);
+				WNS_EscService.Program.WritePort(EscService.Port);
 			}
 		}
 

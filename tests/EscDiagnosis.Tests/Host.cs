@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using Xunit;
 
 // The tests share one ESC service, the registry and the X display.
@@ -34,14 +33,7 @@ namespace BelneVel.EscDiagnosis.Tests
 			}
 			File.WriteAllText(dataFile, telegram);
 			WNS_EscService.EscFuncProxy.Version = 0xA0;
-			SetPort(Port);
-		}
-
-		public static void SetPort(int port)
-		{
-			RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LANDALIA Roboter GmbH\EscDiagnosis");
-			key.SetValue("EscResetPort", port, RegistryValueKind.DWord);
-			key.Close();
+			WNS_EscService.Program.WritePort(Port);
 		}
 	}
 
