@@ -136,10 +136,11 @@ namespace BelneVel.EscDiagnosis
 						yPos += itemSize.Height;
 					}
 				}
+				// Starts the next level 70 pixels lower, or below the level's last row where that
+				// row did not wrap and is taller; after a level that just wrapped this comes on top
+				// of the added row height.
+				yPos += (xLeft != 0) ? Math.Max(70, itemSize.Height) : 70;
 				xLeft = 0;
-				// Starts the next level 70 pixels lower; after a level that just wrapped this
-				// comes on top of the added row height.
-				yPos += 70;
 			}
 			// Raised even when nothing moved, so listeners should tolerate repeated calls.
 			RaiseNodeSizeChangedEvent();
@@ -240,7 +241,8 @@ namespace BelneVel.EscDiagnosis
 						sel -= nodesPerRow;
 					break;
 			}
-			SelectItem(sel);
+			// Up or Down with nothing selected can leave sel at -1, which Selection ignores.
+			this.Selection = sel;
 		}
 
 		public int Selection

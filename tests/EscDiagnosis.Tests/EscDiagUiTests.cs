@@ -49,6 +49,11 @@ namespace BelneVel.EscDiagnosis.Tests
 						Assert.NotEqual(Color.Red, NameLabel(item).BackColor);
 					}
 				}
+
+				// nodes taller than 70 pixels: the second level starts below the first
+				host.Ui.Width = 1200;
+				Assert.True(((NodeItemList)levels[0])[0].Height > 70);
+				Assert.True(faulty.Top >= ((NodeItemList)levels[0])[0].Bottom);
 			}
 		}
 

@@ -35,6 +35,8 @@ namespace BelneVel.EscDiagnosis.Tests
 			{
 				navigator.Add(Item(config));
 			}
+			navigator.MoveSelection(NodeNavigator.MoveType.Up);
+			Assert.Equal(-1, navigator.Selection);
 			navigator.MoveSelection(NodeNavigator.MoveType.Right);
 			Assert.Equal(0, navigator.Selection);
 			navigator.MoveSelection(NodeNavigator.MoveType.Left);
