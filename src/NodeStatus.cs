@@ -434,6 +434,11 @@ namespace BelneVel.EscDiagnosis
 
 		public void ShowErrorProtocol()
 		{
+			// Like ShowSignalData, returns while no translation function is set.
+			if (this.TranslationFunction == null)
+			{
+				return;
+			}
 			// The title and visibility switch happen before the null check, so the protocol page
 			// shows even with no node selected.
 			Title = base.TranslationFunction("ESCDiagViewError");

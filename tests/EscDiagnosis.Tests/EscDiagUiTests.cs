@@ -107,6 +107,9 @@ namespace BelneVel.EscDiagnosis.Tests
 				Assert.True(host.StatusList("listViewData").Visible);
 				Assert.False(errors.Visible);
 			}
+
+			// the error page before the host has set a translation function
+			new NodeStatus().ShowProperties = NodeStatus.ShowPageType.ErrorProtocol;
 		}
 
 		[Fact]
