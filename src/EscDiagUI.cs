@@ -972,114 +972,118 @@ namespace BelneVel.EscDiagnosis
 		/* ------------------- AquisitionLoop control ----------------- */
 		private void timer1_Tick(object sender, System.EventArgs e)
 		{
-			// Reads the field directly, without the lock used by TimerBlocked; a tick that sees a
-			// stale value only runs one interval early or late.
-			if(this.timerBlocked)
+			// The whole tick holds the lock of TimerBlocked, so the acquisition thread cannot start
+			// a read, which changes the snapshot in place, while a tick shows it; a tick that comes
+			// during a read returns here.
+			lock(this.timerBlockedLock)
 			{
-				return;
-			}
-			if(this.escProxy == null)
-			{
-				Trace.WriteLine("timer1_Tick : (this.escProxy == null).");
-				return;
-			}
-			try
-			{
-				// After a controller reset the network layout may differ, so the config is dropped
-				// and rebuilt from the next data set; returning here skips processing of the old
-				// snapshot.
-				if(this.escProxy.ResetExecuted)
+				if(this.timerBlocked)
 				{
-					this.escProxy.ResetExecuted = false;
-					EnableResetSoftKey(true);
-					this.ActConfig = null;
-					if(this.ActData != null)
-					{
-						this.ActData.IsDirty = true;
-					}
-					this.ReInitializeComponent();
 					return;
 				}
-			}
-			catch(Exception e1)
-			{
-				Trace.WriteLine("EscDiagUI.timer1_Tick: @ this.escProxy.ResetExecuted: " + e1.ToString());
-			}
-
-			if(this.ActData == null)
-			{
-				if(this.showESCInternalERR11)
+				if(this.escProxy == null)
 				{
-					this.EscSendMessage(Messages.ESCInternalERR11);
+					Trace.WriteLine("timer1_Tick : (this.escProxy == null).");
+					return;
 				}
-				Trace.WriteLine("timer1_Tick : (this.ActData == 0).");
-				return;
-			}
-
-			// Nothing changed and no error is pending, so the tree is not redrawn every 500 ms.
-			if(!this.ActData.IsDirty && !this.ActData.HasError)
-			{
-				return;
-			}
-			// The timer is stopped while working, because ErrorTrigger and OnNewData can reach
-			// host callbacks and a re-entrant tick would process the same snapshot twice. It is
-			// only re-enabled at the end, so an exception below leaves it off.
-			this.timer1.Enabled = false;
-
-			// The node tree is built once per configuration: SetLevels assigns each node a level
-			// and returns the highest level, and one "Robot Control i" group is made per level
-			// 0..max. Example: max 1 gives groups RC0 and RC1.
-			if(this.actConfig == null)
-			{
-				EscConfig.NetConfig config = new EscConfig.NetConfig();
-				int max = this.SetLevels(0, 0);
-				// One array is shared by all levels; only its first c entries belong to the
-				// current level, and higher entries keep values from earlier levels.
-				int[] indices = new int[this.ActData.signatureStrings.Length];
-				for(int i = 0; i <= max; i++)
+				try
 				{
-					string s = string.Empty;
-					int c = 0;
-					for (int j = 0; j < this.ActData.signatureStrings.Length; j++)
+					// After a controller reset the network layout may differ, so the config is dropped
+					// and rebuilt from the next data set; returning here skips processing of the old
+					// snapshot.
+					if(this.escProxy.ResetExecuted)
 					{
-						if (this.actData.NodeList[j].Level == i)
+						this.escProxy.ResetExecuted = false;
+						EnableResetSoftKey(true);
+						this.ActConfig = null;
+						if(this.ActData != null)
 						{
-							s += this.ActData.signatureStrings[j];
-							indices[c] = j;
-							c++;
+							this.ActData.IsDirty = true;
 						}
+						this.ReInitializeComponent();
+						return;
 					}
-					EscConfig.NodeConfig node = new EscConfig.NodeConfig("Robot Control " + i, "RC" + i, s, this.escConfig.Icons, indices);
-					config.ChildNodes.Add(node);
 				}
-				this.ActConfig = config;
-				this.escConfig.NetLibrary.Add(this.ActConfig);
-				this.nodeNavigator2.Selection = 0;
-			}
-			foreach(NodeItem item in nodeNavigator2.Items)
-			{
-				// The node ordinal is passed as both node and item index, so each node is matched
-				// only against its own list entry and the error protocol.
-				EscData.EscNodeStatus nodeStatus = this.GetItemStatus(item.Configuration.Ordinal, item.Configuration.Ordinal);
-				item.UpdateItem(nodeStatus);
-			}
-			if(nodeNavigator2.SelectedItem != null)
-			{
-				nodeStatus1.SelectedObject = nodeNavigator2.SelectedItem;
-				// Switching the page happens through ErrorTrigger only when the error state flips;
-				// otherwise it just refreshes the status view.
-				this.ErrorTrigger = this.actData.ErrProt.HasError; 
-			}
+				catch(Exception e1)
+				{
+					Trace.WriteLine("EscDiagUI.timer1_Tick: @ this.escProxy.ResetExecuted: " + e1.ToString());
+				}
 
-			if(this.onNewData != null)
-			{
-				this.onNewData(this.ActData);
-			}
+				if(this.ActData == null)
+				{
+					if(this.showESCInternalERR11)
+					{
+						this.EscSendMessage(Messages.ESCInternalERR11);
+					}
+					Trace.WriteLine("timer1_Tick : (this.ActData == 0).");
+					return;
+				}
 
-			// Cleared last, so a failure above leaves the data dirty and it is retried on a later
-			// tick.
-			this.ActData.IsDirty = false;
-			this.timer1.Enabled = true;
+				// Nothing changed and no error is pending, so the tree is not redrawn every 500 ms.
+				if(!this.ActData.IsDirty && !this.ActData.HasError)
+				{
+					return;
+				}
+				// The timer is stopped while working, because ErrorTrigger and OnNewData can reach
+				// host callbacks and a re-entrant tick would process the same snapshot twice. It is
+				// only re-enabled at the end, so an exception below leaves it off.
+				this.timer1.Enabled = false;
+
+				// The node tree is built once per configuration: SetLevels assigns each node a level
+				// and returns the highest level, and one "Robot Control i" group is made per level
+				// 0..max. Example: max 1 gives groups RC0 and RC1.
+				if(this.actConfig == null)
+				{
+					EscConfig.NetConfig config = new EscConfig.NetConfig();
+					int max = this.SetLevels(0, 0);
+					// One array is shared by all levels; only its first c entries belong to the
+					// current level, and higher entries keep values from earlier levels.
+					int[] indices = new int[this.ActData.signatureStrings.Length];
+					for(int i = 0; i <= max; i++)
+					{
+						string s = string.Empty;
+						int c = 0;
+						for (int j = 0; j < this.ActData.signatureStrings.Length; j++)
+						{
+							if (this.actData.NodeList[j].Level == i)
+							{
+								s += this.ActData.signatureStrings[j];
+								indices[c] = j;
+								c++;
+							}
+						}
+						EscConfig.NodeConfig node = new EscConfig.NodeConfig("Robot Control " + i, "RC" + i, s, this.escConfig.Icons, indices);
+						config.ChildNodes.Add(node);
+					}
+					this.ActConfig = config;
+					this.escConfig.NetLibrary.Add(this.ActConfig);
+					this.nodeNavigator2.Selection = 0;
+				}
+				foreach(NodeItem item in nodeNavigator2.Items)
+				{
+					// The node ordinal is passed as both node and item index, so each node is matched
+					// only against its own list entry and the error protocol.
+					EscData.EscNodeStatus nodeStatus = this.GetItemStatus(item.Configuration.Ordinal, item.Configuration.Ordinal);
+					item.UpdateItem(nodeStatus);
+				}
+				if(nodeNavigator2.SelectedItem != null)
+				{
+					nodeStatus1.SelectedObject = nodeNavigator2.SelectedItem;
+					// Switching the page happens through ErrorTrigger only when the error state flips;
+					// otherwise it just refreshes the status view.
+					this.ErrorTrigger = this.actData.ErrProt.HasError; 
+				}
+
+				if(this.onNewData != null)
+				{
+					this.onNewData(this.ActData);
+				}
+
+				// Cleared last, so a failure above leaves the data dirty and it is retried on a later
+				// tick.
+				this.ActData.IsDirty = false;
+				this.timer1.Enabled = true;
+			}
 		}
 		
 		public void StartEscDataAquisition()

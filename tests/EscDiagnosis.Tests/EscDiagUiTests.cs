@@ -1,5 +1,7 @@
 using System.Collections;
 using System.Drawing;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -54,6 +56,33 @@ namespace BelneVel.EscDiagnosis.Tests
 				host.Ui.Width = 1200;
 				Assert.True(((NodeItemList)levels[0])[0].Height > 70);
 				Assert.True(faulty.Top >= ((NodeItemList)levels[0])[0].Bottom);
+			}
+		}
+
+		[Fact]
+		public void AChangeReadWhileATickShowsTheDataIsShownOnALaterTick()
+		{
+			string healthy = EscService.Sample.Replace("35 0A", "37 0A") + EscService.NoError;
+			string node1Changed = healthy.Replace("01 37 00", "01 33 00");
+			EscService.Serve(healthy);
+			using (Host host = new Host())
+			{
+				host.WaitForNetwork();
+				Panel[,] bits = (Panel[,])typeof(SignalViewer).GetField("panelTable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Viewer);
+				bool first = true;
+				host.Ui.OnNewData = delegate (EscData data)
+				{
+					host.Viewer.SetData(data);
+					if (first)
+					{
+						// node 0 changes while this tick still shows the data
+						first = false;
+						EscService.Serve(node1Changed.Replace("00 37 00", "00 36 00"));
+						Thread.Sleep(2500);
+					}
+				};
+				EscService.Serve(node1Changed);
+				Host.WaitFor(delegate { return bits[0, 0] != null && bits[0, 0].BackColor == Color.Crimson; });
 			}
 		}
 
