@@ -36,6 +36,7 @@ namespace BelneVel.EscDiagnosis
 			sf.Alignment = StringAlignment.Center; 
 			sf.LineAlignment = StringAlignment.Center; 
 			e.Graphics.DrawString(text, Font, Brushes.Black, 0.0F, 0.0F, sf); 
+			sf.Dispose();
 		}
 	}
 }

@@ -152,6 +152,22 @@ namespace BelneVel.EscDiagnosis
 		} // SetPanel
 
 		/// <summary>
+		/// Removes a control that a rebuild replaces, with its window handle and the font it was
+		/// given; like Controls.Remove, a null or already removed entry is skipped.
+		/// </summary>
+		private void DisposeControl(Control control)
+		{
+			if (control != null && !control.IsDisposed)
+			{
+				if (control.Font != this.Font)
+				{
+					control.Font.Dispose();
+				} // if
+				control.Dispose();
+			} // if
+		} // DisposeControl
+
+		/// <summary>
 		/// Indexes NodeList by signatureStrings.Length, so NodeList must have at least that many
 		/// entries.
 		/// </summary>
@@ -189,20 +205,21 @@ namespace BelneVel.EscDiagnosis
 				if (nodeCount != 0)
 				{
 					this.Controls.Remove(this.label1);
+					this.label1.Font.Dispose();
 					
 					for (int idx = 0; idx < 32; idx++)
 					{
-						this.Controls.Remove(this.labelTable[idx]);
+						DisposeControl(this.labelTable[idx]);
 					} // for idx
 					// Removal follows the old nodeCount, since nodeTable and panelTable columns
 					// only exist for nodes that were drawn.
 					for (int j = 0; j < nodeCount; j++)
 					{
-						this.Controls.Remove(this.nodeTable[j]);
+						DisposeControl(this.nodeTable[j]);
 
 						for (int k = 0; k < 32; k++)
 						{
-							this.Controls.Remove(this.panelTable[k, j]);
+							DisposeControl(this.panelTable[k, j]);
 						} // for k
 					} // for j
 
@@ -210,18 +227,18 @@ namespace BelneVel.EscDiagnosis
 					{
 						for (int i = 0; i < 8; i++)
 						{
-							this.Controls.Remove(this.panelTable2[i, col]);
+							DisposeControl(this.panelTable2[i, col]);
 						} // for i
 					} // for col
 
 					for (int j = 0; j < 6; j++)
 					{
-						this.Controls.Remove(this.errTable[j]);
+						DisposeControl(this.errTable[j]);
 					} // for j
 
 					for (int i = 0; i < 8; i++)
 					{
-						this.Controls.Remove(this.labelTable2[i]);
+						DisposeControl(this.labelTable2[i]);
 					} // for i
 				} // if
 

@@ -25,6 +25,15 @@ namespace BelneVel.EscDiagnosis.Tests
 				Assert.Equal(Color.Lime, bits[24, 2].BackColor);
 				Assert.Equal(Color.Crimson, bits[25, 2].BackColor);
 				Assert.Equal(Color.Lime, bits[25, 0].BackColor);
+
+				// fewer nodes: the panels are drawn anew and the old ones released
+				Panel old = bits[0, 0];
+				EscData twoNodes = new EscData();
+				twoNodes.NodeCount = 2;
+				twoNodes.Signatur = "8A";
+				twoNodes.initSignatureStrings();
+				host.Viewer.SetData(twoNodes);
+				Assert.True(old.IsDisposed);
 			}
 		}
 
