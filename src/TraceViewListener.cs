@@ -58,11 +58,13 @@ namespace BelneVel.EscDiagnosis
             bool ret = Connect();
             if (ret)
             {
-                // On success the pending batch is replaced by a login element carrying ModuleID,
-                // which is sent at once; unflushed trace messages are dropped.
+                // On success a login element carrying ModuleID is sent at once; the pending batch
+                // is kept aside meanwhile and sent after it.
+                XmlDocument pending = xmlDoc;
                 xmlDoc =  new XmlDocument();
                 xmlDoc.LoadXml("<Login>" + ModuleID + "</Login>");
                 Flush();
+                xmlDoc = pending;
             }
             return ret;
         }
@@ -110,20 +112,21 @@ namespace BelneVel.EscDiagnosis
 		{
 			IPHostEntry heserver = null;
 			
-            heserver = Dns.GetHostEntry(Server);
-			if(heserver == null) return false;
-            m_tcpc = new TcpClient();
-            // A one-millisecond send timeout makes a stalled viewer fail the write quickly rather
-            // than block the traced code.
-            m_tcpc.SendTimeout = 1;
 			try
 			{
+                heserver = Dns.GetHostEntry(Server);
+                if(heserver == null) return false;
+                m_tcpc = new TcpClient();
+                // A one-millisecond send timeout makes a stalled viewer fail the write quickly
+                // rather than block the traced code.
+                m_tcpc.SendTimeout = 1;
                 m_tcpc.Connect(Server, Port);
 				m_outStream = m_tcpc.GetStream();
 			}
 			catch(Exception)
 			{
-                // connection error
+                // lookup or connection error
+                if (m_tcpc != null) m_tcpc.Close();
 				m_tcpc= null;
                 return false;
 			}
@@ -163,6 +166,7 @@ namespace BelneVel.EscDiagnosis
             catch(Exception)
             {
                // sending error
+               if (m_tcpc != null) m_tcpc.Close();
                m_tcpc= null;
             }
             // The batch is discarded even if the send failed, so messages are never resent.

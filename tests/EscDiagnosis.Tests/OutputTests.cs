@@ -61,6 +61,9 @@ namespace BelneVel.EscDiagnosis.Tests
 			}
 			listener.Close();
 			viewer.Stop();
+
+			// a viewer name that cannot be resolved leaves the listener disconnected
+			Assert.False(new TraceViewListener("viewer..local", port, 60).IsConnected);
 		}
 	}
 }
