@@ -85,9 +85,8 @@ namespace BelneVel.EscDiagnosis
 			}
 			set
 			{
-				// Once a signature has been stored, this setter ignores every later value for the
-				// lifetime of the proxy.
-				if (lastSignature == noSignature) {
+				// Only a signature that differs from the one last stored is written.
+				if (lastSignature != value) {
 					bool doReplace = false;		// do not replace signature with all node types NONE
 		           // A signature of only '0' characters is never stored; an empty value is skipped
 		           // the same way.
@@ -349,9 +348,9 @@ namespace BelneVel.EscDiagnosis
 				// if an error protocol is submitted, then restore last submitted signature from registry
 				ProxyData.Signatur = LastSignature;
 			} else {
-				// The signature is rebuilt only when its length differs from the node count; a
-				// same-length change in node types keeps the old string.
-				if (ProxyData.Signatur.Length != noNodes) 
+				// The signature is rebuilt when its length differs from the node count or a node
+				// changed, which covers a change of node types.
+				if (ProxyData.Signatur.Length != noNodes || isDirty) 
 				{
 					// error protocol data not available, then build signature string from node types and save this
 					// signature in private member variable and in registry for further use

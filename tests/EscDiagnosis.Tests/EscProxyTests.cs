@@ -20,6 +20,10 @@ namespace BelneVel.EscDiagnosis.Tests
 			Assert.Equal(new string[] {"8", "A", "A", "5", "3"}, data.signatureStrings);
 			Assert.True(data.HasError);
 			Assert.False(data.ErrProt.HasError);
+
+			// node 4 turns from type 3 to type 2, the node count stays
+			EscService.Serve(EscService.Sample.Replace("37 03", "37 02") + EscService.NoError);
+			Assert.Equal("8AA52", proxy.Read(false).Signatur);
 		}
 
 		[Fact]
