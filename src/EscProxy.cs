@@ -55,6 +55,7 @@ namespace BelneVel.EscDiagnosis
 						// The registry value must be a DWORD; any other type makes the cast throw
 						// and the default port is kept.
 						ret = (int)HklmKey.GetValue("EscResetPort", ret);
+						HklmKey.Close();
 					}
 				} catch (Exception ex) {
 					ex.ToString();
@@ -73,7 +74,10 @@ namespace BelneVel.EscDiagnosis
 						RegistryKey HklmKey = Registry.LocalMachine.OpenSubKey(landaliaPath, true);
 						if (HklmKey != null) {
 							RegistryKey EscKey = HklmKey.CreateSubKey(escDiagKey);
-							return (string)EscKey.GetValue("LastSignature", string.Empty);
+							string signature = (string)EscKey.GetValue("LastSignature", string.Empty);
+							EscKey.Close();
+							HklmKey.Close();
+							return signature;
 						}
 					} else {
 						return lastSignature;
@@ -107,7 +111,9 @@ namespace BelneVel.EscDiagnosis
 							{
 								EscKey.SetValue("LastSignature", value);
 								lastSignature = value;
+								EscKey.Close();
 							}
+							HklmKey.Close();
 						}
 					} catch (Exception ex) {
 						Debug.WriteLine(ex.ToString(), TraceLevel.Info.ToString());
