@@ -250,10 +250,10 @@ namespace BelneVel.EscDiagnosis
 			}
 			catch
 			{
-				mfc = 0;
+				return MfcRevisionType.NONE;
 			}
 			// Only the top three bits are kept, so any version value maps onto MFC, MFC2, MFC3 or
-			// 0; a failed call also yields 0, which is not a named member.
+			// 0; a failed call yields NONE.
 			mfc &= 0xE0;
 			return (MfcRevisionType)mfc;
 
@@ -377,7 +377,15 @@ namespace BelneVel.EscDiagnosis
 				// is set.
 				if ((logging) && (logFile != string.Empty))
 				{
-					FileStream logStream = new FileStream(logFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+					FileStream logStream = null;
+					try
+					{
+						logStream = new FileStream(logFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+					}
+					catch (Exception)
+					{
+						// An invalid path or a locked file leaves logStream null; the read goes on.
+					}
 					if (logStream == null)
 					{
 						Trace.WriteLine("EscProxy: can't open logfile: " + logFile, TraceLevel.Info.ToString());
@@ -385,30 +393,36 @@ namespace BelneVel.EscDiagnosis
 					else
 					{
 						StreamWriter sw = new StreamWriter(logStream);
-						DateTime dt = DateTime.Now;
-						string timeString = dt.Year.ToString("D04") + "-" + dt.Month.ToString("D02") + "-"	+
-							dt.Day.ToString("D02") + ";";
-						// Fields are separated by ';': date, time with milliseconds, signature,
-						// node count, type in hex, status, then every node buffer word in hex.
-						sw.Write(timeString);	// only one date per line !
-						timeString = dt.Hour.ToString("D02") + ":" + dt.Minute.ToString("D02")	+ ":" +
-							dt.Second.ToString("D02") + "." + dt.Millisecond.ToString("D03") + ";";
-						sw.Write(timeString);
-						sw.Write(ProxyData.Signatur + ";");
-						sw.Write(ProxyData.NodeCount.ToString() + ";");
-						sw.Write(((byte)ProxyData.Type).ToString("X2") + ";");
-						sw.Write(((EscData.EscStatus)ProxyData.Status).ToString() + ";");
-						// write all diagnosis data sets of all nodes in list (regardless this was the INFO or DIAG stream)
-						for(int j = 0; j < noNodes; j++) 
+						try
 						{
-							int dataLen = ProxyData.NodeList[j].newBuffer.GetLength(0);
-							for(int i = 0; i < dataLen; i++)
+							DateTime dt = DateTime.Now;
+							string timeString = dt.Year.ToString("D04") + "-" + dt.Month.ToString("D02") + "-"	+
+								dt.Day.ToString("D02") + ";";
+							// Fields are separated by ';': date, time with milliseconds, signature,
+							// node count, type in hex, status, then every node buffer word in hex.
+							sw.Write(timeString);	// only one date per line !
+							timeString = dt.Hour.ToString("D02") + ":" + dt.Minute.ToString("D02")	+ ":" +
+								dt.Second.ToString("D02") + "." + dt.Millisecond.ToString("D03") + ";";
+							sw.Write(timeString);
+							sw.Write(ProxyData.Signatur + ";");
+							sw.Write(ProxyData.NodeCount.ToString() + ";");
+							sw.Write(((byte)ProxyData.Type).ToString("X2") + ";");
+							sw.Write(((EscData.EscStatus)ProxyData.Status).ToString() + ";");
+							// write all diagnosis data sets of all nodes in list (regardless this was the INFO or DIAG stream)
+							for(int j = 0; j < noNodes; j++) 
 							{
-								sw.Write(ProxyData.NodeList[j].newBuffer[i].ToString("X2") + ";");
+								int dataLen = ProxyData.NodeList[j].newBuffer.GetLength(0);
+								for(int i = 0; i < dataLen; i++)
+								{
+									sw.Write(ProxyData.NodeList[j].newBuffer[i].ToString("X2") + ";");
+								}
 							}
+							sw.WriteLine("");
 						}
-						sw.WriteLine("");
-						sw.Close();
+						finally
+						{
+							sw.Close();
+						}
 					}
 				}
 			}

@@ -70,6 +70,11 @@ namespace BelneVel.EscDiagnosis.Tests
 			EscService.Serve(EscService.Sample + EscService.NoError);
 			proxy.Read(true);
 			Assert.Equal(2, File.ReadAllLines(log).Length);
+
+			// a log file that cannot be opened, here one in a folder that is a file
+			EscProxy unlogged = new EscProxy();
+			unlogged.LogFile = Path.Combine(log, "EscDiagnosis.log");
+			Assert.NotNull(unlogged.Read(true));
 			File.Delete(log);
 		}
 
