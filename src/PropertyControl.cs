@@ -323,12 +323,12 @@ namespace BelneVel.EscDiagnosis
 		} // RaisePropertyChangedEvent
 
 		/// <summary>
-		/// SelectedItem is null once the selection is cleared (index -1), so the Parse call would
-		/// throw here without a guard.
+		/// SelectedItem is null once the selection is cleared (index -1); then there is no icon
+		/// to show.
 		/// </summary>
 		private void cBIcon_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			if (this.imageList1 == null)
+			if (this.imageList1 == null || this.cBIcon.SelectedItem == null)
 			{
 				return;
 			} // if
