@@ -235,9 +235,15 @@ namespace BelneVel.EscDiagnosis
 			{
 				pictureBox1.Size = new System.Drawing.Size(imageSize, imageSize);
 				// Font size follows the image: 29 px gives 7.25 pt, and the label grows to 150 %
-				// of that font height.
+				// of that font height. The font made by the last resize is disposed; the inherited
+				// one is not.
+				Font oldFont = itemLabel1.Font;
 				itemLabel1.Font = new Font("Microsoft Sans Serif", imageSize / 4.0F, 
 					System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+				if (oldFont != this.Font)
+				{
+					oldFont.Dispose();
+				}
 				itemLabel1.Height = (itemLabel1.Font.Height) * 150 / 100;
 			}
 		}
