@@ -562,17 +562,17 @@ namespace BelneVel.EscDiagnosis
 		/// </summary>
 		private int SetLevels(int start, int level)
 		{
-			bool stackHasCorrectAlloc = false;
+			bool sectionOpen = false;
 			EscData data = this.ActData;
 			int retVal = 0;
 			for(int i=start; i<data.signatureStrings.Length; i++)
 			{
-				if(!stackHasCorrectAlloc)
+				if(!sectionOpen)
 				{
 					data.NodeList[i].Level = level;
 					if(data.signatureStrings[i].ToString() == ((byte)10).ToString("X"))
 					{
-						stackHasCorrectAlloc = true;
+						sectionOpen = true;
 					}
 					else if(data.signatureStrings[i].ToString() == ((byte)5).ToString("X") || 
 						data.signatureStrings[i].ToString() == ((byte)3).ToString("X") || 
@@ -587,7 +587,7 @@ namespace BelneVel.EscDiagnosis
 						data.signatureStrings[i].ToString() == ((byte)2).ToString("X"))
 				{
 					data.NodeList[i].Level = level;
-					stackHasCorrectAlloc = false;
+					sectionOpen = false;
 					retVal = level;
 				}
 				else if(data.signatureStrings[i].ToString() == ((byte)10).ToString("X"))
@@ -604,16 +604,16 @@ namespace BelneVel.EscDiagnosis
 			return retVal;
 		}
 
-		private bool bshowSkError= true;
+		private bool showSkError= true;
 		private bool ShowSkError
 		{
 			get
 			{
-				return this.bshowSkError;
+				return this.showSkError;
 			}
 			set
 			{
-				this.bshowSkError = value;
+				this.showSkError = value;
 			}
 		}
 

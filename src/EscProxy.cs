@@ -153,8 +153,8 @@ namespace BelneVel.EscDiagnosis
 			try {
 				// Activator.GetObject only builds the remote proxy; an unreachable service shows
 				// up on the first call, here the TableSize assignment.
-				string port = "tcp://localhost:" + EscResetPort.ToString() + "/WNS_EscService.IEscFuncProxy" ;
-				escFuncProxy = (WNS_EscService.EscFuncProxy)Activator.GetObject(typeof(WNS_EscService.IEscFuncProxy), port);
+				string url = "tcp://localhost:" + EscResetPort.ToString() + "/WNS_EscService.IEscFuncProxy" ;
+				escFuncProxy = (WNS_EscService.EscFuncProxy)Activator.GetObject(typeof(WNS_EscService.IEscFuncProxy), url);
 
 				// set correct table size
 				escFuncProxy.TableSize = 395;
@@ -274,7 +274,7 @@ namespace BelneVel.EscDiagnosis
 		{
 			int noNodes = 0;
 			bool isDiag = false;	     // diag-datastream
-			bool isPictureAVersion = false;// PictureA version datastream
+			bool isPicVersion = false;// PIC version datastream
 			bool isErrProt = false;		   // error-protocol datastream
 
 			try
@@ -303,7 +303,7 @@ namespace BelneVel.EscDiagnosis
 
 			isDiag              = IsEscDataType(ProxyData.Type, EscData.EscDataType.ESC_DATA_DIAG);
 			isErrProt           = IsEscDataType(ProxyData.Type, EscData.EscDataType.ESC_DATA_ERRPROT);
-			isPictureAVersion   = IsEscDataType(ProxyData.Type, EscData.EscDataType.ESC_DATA_INFO);
+			isPicVersion        = IsEscDataType(ProxyData.Type, EscData.EscDataType.ESC_DATA_INFO);
 
 			bool isDirty = false;
 
@@ -325,7 +325,7 @@ namespace BelneVel.EscDiagnosis
 
 			// When the diag block is also present, avail already points past it, so the version
 			// records follow the diag records.
-			if (isPictureAVersion) 
+			if (isPicVersion) 
 			{
 				for (int i = 0; i < noNodes; i ++) 
 				{

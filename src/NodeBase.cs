@@ -22,7 +22,7 @@ namespace BelneVel.EscDiagnosis
 			/// Selection: 0 normal selection, -1 click on a node, 1 click on the global filter.
 			/// </summary>
 			int newSelection;
-			NodeItem seletctedItem;
+			NodeItem selectedItem;
 			
 			public int Selection 
 			{
@@ -30,7 +30,7 @@ namespace BelneVel.EscDiagnosis
 			}
 			public NodeItem Item 
 			{
-				get {return seletctedItem;}
+				get {return selectedItem;}
 			}
 			/// <summary>
 			/// Null when no item is attached.
@@ -38,8 +38,8 @@ namespace BelneVel.EscDiagnosis
 			public EscConfig.NodeConfig Config 
 			{
 				get {
-					if (seletctedItem != null)
-						return seletctedItem.Configuration;
+					if (selectedItem != null)
+						return selectedItem.Configuration;
 					else
 						return null;
 				}
@@ -47,7 +47,7 @@ namespace BelneVel.EscDiagnosis
 			public ClickedEventArgs(int newSel, NodeItem item)
 			{
 				newSelection = newSel;
-				seletctedItem = item;
+				selectedItem = item;
 			}
 		}
 

@@ -305,7 +305,7 @@ namespace BelneVel.EscDiagnosis
 		{
 			if (actNodeData == null)
 			{
-				Trace.WriteLine("NodeStatus.ShowNodeStatus: actSignalData == null", TraceLevel.Info.ToString());
+				Trace.WriteLine("NodeStatus.ShowNodeStatus: actNodeData == null", TraceLevel.Info.ToString());
 				return;
 			}
 

@@ -45,7 +45,7 @@ namespace BelneVel.EscDiagnosis
 		private System.Windows.Forms.PictureBox pictureBox1;
 		private System.Windows.Forms.TextBox tbShortCut;
 		private System.Windows.Forms.Label lblShortCut;
-		private System.Windows.Forms.Label lblConfiglName;
+		private System.Windows.Forms.Label lblConfigName;
 		private System.Windows.Forms.TextBox tbConfigName;
 		/// <summary>
 		/// Required designer variable.
@@ -120,7 +120,7 @@ namespace BelneVel.EscDiagnosis
 			this.lblIcon = new System.Windows.Forms.Label();
 			this.cBIcon = new System.Windows.Forms.ComboBox();
 			this.pictureBox1 = new System.Windows.Forms.PictureBox();
-			this.lblConfiglName = new System.Windows.Forms.Label();
+			this.lblConfigName = new System.Windows.Forms.Label();
 			this.tbConfigName = new System.Windows.Forms.TextBox();
 			this.SuspendLayout();
 			// 
@@ -207,14 +207,14 @@ namespace BelneVel.EscDiagnosis
 			this.pictureBox1.TabIndex = 8;
 			this.pictureBox1.TabStop = false;
 			// 
-			// lblConfiglName
+			// lblConfigName
 			// 
-			this.lblConfiglName.Location = new System.Drawing.Point(8, 136);
-			this.lblConfiglName.Name = "lblConfiglName";
-			this.lblConfiglName.Size = new System.Drawing.Size(72, 24);
-			this.lblConfiglName.TabIndex = 8;
-			this.lblConfiglName.Text = "Konfig.Name";
-			this.lblConfiglName.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			this.lblConfigName.Location = new System.Drawing.Point(8, 136);
+			this.lblConfigName.Name = "lblConfigName";
+			this.lblConfigName.Size = new System.Drawing.Size(72, 24);
+			this.lblConfigName.TabIndex = 8;
+			this.lblConfigName.Text = "Konfig.Name";
+			this.lblConfigName.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// tbConfigName
 			// 
@@ -229,7 +229,7 @@ namespace BelneVel.EscDiagnosis
 			// 
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
 																		  this.tbConfigName,
-																		  this.lblConfiglName,
+																		  this.lblConfigName,
 																		  this.cBIcon,
 																		  this.lblIcon,
 																		  this.cBNodeType,
@@ -264,17 +264,17 @@ namespace BelneVel.EscDiagnosis
 			lblNodeType.Visible  = !(nodeItem.Configuration.NodeType == EscData.EscNodeType.Control);
 			cBNodeType.Visible   = !(nodeItem.Configuration.NodeType == EscData.EscNodeType.Control);
 
-			lblConfiglName.Visible  = (nodeItem.Configuration.NodeType == EscData.EscNodeType.Control);
+			lblConfigName.Visible  = (nodeItem.Configuration.NodeType == EscData.EscNodeType.Control);
 			tbConfigName.Visible    = (nodeItem.Configuration.NodeType == EscData.EscNodeType.Control);
 			
 			if (!(nodeItem.Configuration.NodeType == EscData.EscNodeType.Control))
 			{
-				string [] tmp = Enum.GetNames(typeof(EscData.EscNodeType));
+				string [] typeNames = Enum.GetNames(typeof(EscData.EscNodeType));
 				int typeIdx = 0;
 
 				this.cBNodeType.Items.Clear();
 
-				foreach (string s in tmp)
+				foreach (string s in typeNames)
 				{
 					typeIdx = this.cBNodeType.Items.Add(s);
 
@@ -463,7 +463,7 @@ namespace BelneVel.EscDiagnosis
 			this.lblShortCut.Text     = this.TranslationFunction("SHORTCUT");
 			this.lblNodeType.Text     = this.TranslationFunction("TYPE");
 			this.lblIcon.Text         = this.TranslationFunction("ICON");
-			this.lblConfiglName.Text  = this.TranslationFunction("CFGNAME");
+			this.lblConfigName.Text  = this.TranslationFunction("CFGNAME");
 		}
 	} // class PropertyControl
 } // BelneVel.EscDiagnosis

@@ -110,12 +110,12 @@ namespace BelneVel.EscDiagnosis
 
 		private bool Connect()
 		{
-			IPHostEntry heserver = null;
+			IPHostEntry hostEntry = null;
 			
 			try
 			{
-                heserver = Dns.GetHostEntry(Server);
-                if(heserver == null) return false;
+                hostEntry = Dns.GetHostEntry(Server);
+                if(hostEntry == null) return false;
                 m_tcpc = new TcpClient();
                 // A one-millisecond send timeout makes a stalled viewer fail the write quickly
                 // rather than block the traced code.
