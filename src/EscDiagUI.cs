@@ -429,8 +429,7 @@ namespace BelneVel.EscDiagnosis
 			EscData.EscNodeStatus status = EscData.EscNodeStatus.ESC_OK;
 			if(nodeIndex == this.actData.NodeList[itemIndex].ErrorNode)
 			{
-				EscData.EscNodeStatus eNs = this.actData.NodeList[itemIndex].NodeStatus; 
-				if(eNs == EscData.EscNodeStatus.ESC_ERROR)
+				if(this.actData.NodeList[itemIndex].NodeStatus == EscData.EscNodeStatus.ESC_ERROR)
 				{
 					status = EscData.EscNodeStatus.ESC_ERROR;
 				}
@@ -897,7 +896,7 @@ namespace BelneVel.EscDiagnosis
 							NodeItem nodeItem = new NodeItem();
 							nodeItem.Image = this.escConfig.IconLibrary.Images[item.IconIndex];
 							nodeItem.NodeItemName = item.ShortCut;
-							nodeItem.Configuration = (EscConfig.NodeConfig)item;
+							nodeItem.Configuration = item;
 							nodeNavigator2.Add(nodeItem);
 							itemList.Add(nodeItem);
 						}

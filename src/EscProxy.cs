@@ -407,7 +407,7 @@ namespace BelneVel.EscDiagnosis
 							sw.Write(ProxyData.Signatur + ";");
 							sw.Write(ProxyData.NodeCount.ToString() + ";");
 							sw.Write(((byte)ProxyData.Type).ToString("X2") + ";");
-							sw.Write(((EscData.EscStatus)ProxyData.Status).ToString() + ";");
+							sw.Write(ProxyData.Status.ToString() + ";");
 							// write all diagnosis data sets of all nodes in list (regardless this was the INFO or DIAG stream)
 							for(int j = 0; j < noNodes; j++) 
 							{

@@ -93,13 +93,11 @@ namespace BelneVel.EscDiagnosis
 				return;
 		
 			int picsWidth;
-			int picsHeight;
 
 			int xLeft;
 			int yPos;
 
 			picsWidth = this.ClientSize.Width;
-			picsHeight = this.ClientSize.Height;
 			
 			xLeft = 0;
 			yPos = 0;
@@ -112,12 +110,10 @@ namespace BelneVel.EscDiagnosis
 				foreach(NodeItem item in itemList)
 				{
 					// Berechnen der Bild Koordinaten
-					int fieldsInX = 0;
-
 					// Each cell is a square of Width / nodesPerRow; e.g. width 300 with 3 per row
 					// gives 100 wide and 100 + LabelHeight tall. nodesPerRow of zero throws
 					// DivideByZeroException.
-					fieldsInX = this.Width / nodesPerRow;
+					int fieldsInX = this.Width / nodesPerRow;
 				
 					item.Size = new Size(fieldsInX, fieldsInX + item.LabelHeight);
 					itemSize = item.Size;
@@ -379,7 +375,7 @@ namespace BelneVel.EscDiagnosis
 			foreach(NodeItem nitem in this.items)
 			{
 				// Compares by reference to find the clicked node's index.
-				if((NodeItem)sender == nitem)
+				if(sender == nitem)
 				{
 					SelectItem(i);
 					return;

@@ -363,7 +363,7 @@ namespace BelneVel.EscDiagnosis
 				{
 					if(es.Enable == true)
 					{
-						EscData.BitDescriptor bDesc = (EscData.BitDescriptor) actNodeData.Values[es.Tag];
+						EscData.BitDescriptor bDesc = actNodeData.Values[es.Tag];
 						if(bDesc != null)
 						{
 							ListViewItem item = ItemIsInDataListView(bDesc);
@@ -392,7 +392,7 @@ namespace BelneVel.EscDiagnosis
 				{
 					if(es.Enable == true)
 					{
-						EscData.BitDescriptor bDesc = (EscData.BitDescriptor) actNodeData.Values[es.Tag];
+						EscData.BitDescriptor bDesc = actNodeData.Values[es.Tag];
 						// Tags missing from the node data are logged and skipped instead of shown
 						// as empty rows.
 						if(bDesc == null)
@@ -478,9 +478,7 @@ namespace BelneVel.EscDiagnosis
 						else
 							nodeFunction = bDesc.DisplayParameter;
 					
-						string[] strArray = new string[] {errorSource ,nodeFunction};
-
-						ListViewItem item = new ListViewItem(strArray);
+						ListViewItem item = new ListViewItem(new string[] {errorSource ,nodeFunction});
 						item.StateImageIndex = bDesc.Value ? es.IconOn: es.IconOff;
 						item.Tag = bDesc;
 						listViewErrorProtocol.Items.Add(item);

@@ -358,7 +358,7 @@ namespace BelneVel.EscDiagnosis
 				return;
 			} // if
 
-			this.nodeItem.Configuration.NodeName = (string)this.tbControlName.Text.Clone();
+			this.nodeItem.Configuration.NodeName = this.tbControlName.Text;
 
 			RaisePropertyChangedEvent();
 		} // tbControlName_TextChanged
@@ -370,7 +370,7 @@ namespace BelneVel.EscDiagnosis
 				return;
 			} // if
 
-			this.nodeItem.Configuration.ShortCut = (string)this.tbShortCut.Text.Clone();
+			this.nodeItem.Configuration.ShortCut = this.tbShortCut.Text;
 
 			RaisePropertyChangedEvent();
 		} // tbShortCut_TextChanged
@@ -426,7 +426,7 @@ namespace BelneVel.EscDiagnosis
 				return;
 			} // if
 
-			this.nodeItem.Configuration.ConfigName = (string)this.tbConfigName.Text.Clone();
+			this.nodeItem.Configuration.ConfigName = this.tbConfigName.Text;
 
 			RaisePropertyChangedEvent();
 		} // tbConfigName_TextChanged

@@ -71,10 +71,6 @@ namespace BelneVel.EscDiagnosis
 			// count at 32.
 			panelTable2 = new Panel[8, 6];
 
-			// a and NofSignals are not used after this.
-			Array a = Enum.GetValues(typeof (EscData.SignalTypes));
-			int NofSignals = a.GetLength(0);
-
 			labelTable = new LabelEx[32];
 			labelTable2 = new LabelEx[8];
 
@@ -255,8 +251,6 @@ namespace BelneVel.EscDiagnosis
 				{
 					if (actData.NodeList[j].Level == l)
 					{
-						int count = actData.NodeList[j].Values.Count;
-						
 						// iterate over all signals
 						foreach (EscData.BitDescriptor bit in actData.NodeList[j].Values)
 						{
@@ -386,7 +380,7 @@ namespace BelneVel.EscDiagnosis
 
 						// The signature character is parsed as a hex digit and used as the
 						// node-type value; a non-hex character throws.
-						byte nodeId = Byte.Parse(actData.signatureStrings[j].ToString(), System.Globalization.NumberStyles.HexNumber);
+						byte nodeId = Byte.Parse(actData.signatureStrings[j], System.Globalization.NumberStyles.HexNumber);
 						EscData.EscNodeType nodeType = (EscData.EscNodeType)nodeId;
 
 						labelPb.Text = nodeType.ToString();
@@ -474,7 +468,7 @@ namespace BelneVel.EscDiagnosis
 				labelEx1.Info = "Bit" + (7 - i).ToString();
 				labelEx1.Location = new Point(xStartPanel2 + xIncrementPanel * (i), yStartLabel2);
 				labelEx1.Font = new Font("Microsoft Sans Serif", 7F, FontStyle.Regular, GraphicsUnit.Point, ((Byte)(0)));
-				labelEx1.Name = String.Concat("labelEx", (int)i);
+				labelEx1.Name = String.Concat("labelEx", i);
 				labelEx1.Size = new Size(11, 50);
 				labelEx1.TabIndex = this.tabIndex++;
 				this.labelTable2[i] = labelEx1;

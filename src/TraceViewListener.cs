@@ -158,7 +158,7 @@ namespace BelneVel.EscDiagnosis
             if (xmlDoc == null) return;                
             string message = xmlDoc.DocumentElement.OuterXml;
             // ASCII encoding turns any non-ASCII character into '?'.
-            Byte[] outbytes = ASCII.GetBytes(message.ToCharArray());
+            Byte[] outbytes = ASCII.GetBytes(message);
             try
             {                
                m_outStream.Write(outbytes,0,outbytes.Length);
