@@ -569,27 +569,27 @@ namespace BelneVel.EscDiagnosis
 				if(!sectionOpen)
 				{
 					data.NodeList[i].Level = level;
-					if(data.signatureStrings[i].ToString() == ((byte)10).ToString("X"))
+					if(data.signatureStrings[i] == ((byte)EscData.EscNodeType.KPS).ToString("X"))
 					{
 						sectionOpen = true;
 					}
-					else if(data.signatureStrings[i].ToString() == ((byte)5).ToString("X") || 
-						data.signatureStrings[i].ToString() == ((byte)3).ToString("X") || 
-						data.signatureStrings[i].ToString() == ((byte)2).ToString("X"))
+					else if(data.signatureStrings[i] == ((byte)EscData.EscNodeType.CI).ToString("X") || 
+						data.signatureStrings[i] == ((byte)EscData.EscNodeType.ESCCI2).ToString("X") || 
+						data.signatureStrings[i] == ((byte)EscData.EscNodeType.ESCCI3).ToString("X"))
 					{
 						level--;
 						data.NodeList[i].Level = level;
 					}
 				}
-				else if(data.signatureStrings[i].ToString() == ((byte)5).ToString("X") || 
-						data.signatureStrings[i].ToString() == ((byte)3).ToString("X") || 
-						data.signatureStrings[i].ToString() == ((byte)2).ToString("X"))
+				else if(data.signatureStrings[i] == ((byte)EscData.EscNodeType.CI).ToString("X") || 
+						data.signatureStrings[i] == ((byte)EscData.EscNodeType.ESCCI2).ToString("X") || 
+						data.signatureStrings[i] == ((byte)EscData.EscNodeType.ESCCI3).ToString("X"))
 				{
 					data.NodeList[i].Level = level;
 					sectionOpen = false;
 					retVal = level;
 				}
-				else if(data.signatureStrings[i].ToString() == ((byte)10).ToString("X"))
+				else if(data.signatureStrings[i] == ((byte)EscData.EscNodeType.KPS).ToString("X"))
 				{
 					// The recursive result is returned directly, so nodes after a nested section
 					// are handled by the deeper call, not by this one.

@@ -122,7 +122,7 @@ namespace BelneVel.EscDiagnosis
 			}
 		}
 
-		private uint[] EscBuffer = new uint[395];
+		private uint[] EscBuffer = new uint[EscData.MAX_TEL_SIZE];
 		
 		public EscData ProxyData = new EscData();
 
@@ -157,7 +157,7 @@ namespace BelneVel.EscDiagnosis
 				escFuncProxy = (WNS_EscService.EscFuncProxy)Activator.GetObject(typeof(WNS_EscService.IEscFuncProxy), url);
 
 				// set correct table size
-				escFuncProxy.TableSize = 395;
+				escFuncProxy.TableSize = EscData.MAX_TEL_SIZE;
 			} catch
 			{
 				return false;
@@ -319,7 +319,7 @@ namespace BelneVel.EscDiagnosis
 					{
 						isDirty = true;
 					}
-					avail += 6;
+					avail += EscData.NUM_OF_DIAGBYTES;
 				}
 			}
 
@@ -335,7 +335,7 @@ namespace BelneVel.EscDiagnosis
 					ProxyData.NodeList[i].PicAVersion = newVersion;
 					newVersion = (EscBuffer[avail+4] << 8) + EscBuffer[avail+3];
 					ProxyData.NodeList[i].PicBVersion = newVersion;
-					avail += 6;
+					avail += EscData.NUM_OF_INFO_BYTES;
 				}
 			}
 			

@@ -66,16 +66,16 @@ namespace BelneVel.EscDiagnosis
 			InitializeComponent();
 
 			// no of Bits in CIUX Prot.
-			panelTable = new Panel[8*4, 32];
+			panelTable = new Panel[8*4, EscData.NUM_OF_DIAGNODES];
 			// Rows are bit positions 0..31, columns are nodes (up to 32), which caps the node
 			// count at 32.
-			panelTable2 = new Panel[8, 6];
+			panelTable2 = new Panel[8, EscData.NUM_OF_ERRORBYTES];
 
 			labelTable = new LabelEx[32];
 			labelTable2 = new LabelEx[8];
 
-			nodeTable = new Label[32];
-			errTable = new Label[6];
+			nodeTable = new Label[EscData.NUM_OF_DIAGNODES];
+			errTable = new Label[EscData.NUM_OF_ERRORBYTES];
 		}
 
 		protected override void Dispose(bool disposing)
@@ -219,7 +219,7 @@ namespace BelneVel.EscDiagnosis
 						} // for k
 					} // for j
 
-					for (int col = 0; col < 6; col++)
+					for (int col = 0; col < EscData.NUM_OF_ERRORBYTES; col++)
 					{
 						for (int i = 0; i < 8; i++)
 						{
@@ -227,7 +227,7 @@ namespace BelneVel.EscDiagnosis
 						} // for i
 					} // for col
 
-					for (int j = 0; j < 6; j++)
+					for (int j = 0; j < EscData.NUM_OF_ERRORBYTES; j++)
 					{
 						DisposeControl(this.errTable[j]);
 					} // for j
@@ -418,7 +418,7 @@ namespace BelneVel.EscDiagnosis
 			} // for l
 
 			// draw error protocol panels	
-			for (int col = 0; col < 6; col++)
+			for (int col = 0; col < EscData.NUM_OF_ERRORBYTES; col++)
 			{
 				byte mask = 0x80;
 
@@ -477,7 +477,7 @@ namespace BelneVel.EscDiagnosis
 			} // for i
 
 			// Write Error-Message
-			for (int i = 0; i < 6; i++)
+			for (int i = 0; i < EscData.NUM_OF_ERRORBYTES; i++)
 			{
 				Label labelPb = new Label();
 				labelPb.Font = new Font("Microsoft Sans Serif", 7F, FontStyle.Regular, GraphicsUnit.Point, ((Byte)(0)));

@@ -54,7 +54,7 @@ namespace BelneVel.EscDiagnosis
         {
             // RetryConnect is in seconds; a tick is 100 ns, so 60 gives 600,000,000 ticks before
             // the next attempt after a failure.
-            NextRetryTime = DateTime.Now.Ticks + RetryConnect * 10000000;
+            NextRetryTime = DateTime.Now.Ticks + RetryConnect * TimeSpan.TicksPerSecond;
             bool ret = Connect();
             if (ret)
             {
